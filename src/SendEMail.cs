@@ -37,6 +37,9 @@ using System.Net.Mail;
                 try
                 {
                     SmtpMail.Send(msg);
+                    // Ends the session (QUIT), so the run's next mail isn't left waiting on a server
+                    // that takes one connection at a time.
+                    SmtpMail.Dispose();
                 }
                 catch
                 {
