@@ -152,6 +152,10 @@ namespace Certificate_Expiration_Alerter
             // Next() returns -1 after the last row.
             while (myIEnumCERTVIEWROW.Next() != -1) {
                 
+                // A value that can't be read stays empty rather than the previous row's.
+                RequestID = "";
+                RequestMessage = "";
+                IssuedCNName = "";
                 IEnumCERTVIEWCOLUMN myIEnumCERTVIEWCOLUMN = myIEnumCERTVIEWROW.EnumCertViewColumn();
 
                 while (myIEnumCERTVIEWCOLUMN.Next() != -1) {
@@ -177,20 +181,16 @@ namespace Certificate_Expiration_Alerter
                         case "Certificate Expiration Date":
                         case "Ablaufdatum des Zertifikats":
                             try {
-
-                                // Values stay in fields across rows, so a failed read keeps the
-                                // previous row's value.
                                 string ExpiryDateTmp = (myIEnumCERTVIEWCOLUMN.GetValue(CV_OUT_BINARY)).ToString();   
 
                                 Object ObjExpiryDate = Convert.ToDateTime(ExpiryDateTmp);
 
                                 DateTime ExpiryDate_tmp = TimeZone.CurrentTimeZone.ToLocalTime((DateTime)ObjExpiryDate);
 
-                                string CheckDaylightSaving = TimeZone.CurrentTimeZone.GetDaylightChanges(Convert.ToInt32(DateTime.Now.Year)).Start.ToString();
+                                DateTime CheckDaylightSaving = TimeZone.CurrentTimeZone.GetDaylightChanges(Convert.ToInt32(DateTime.Now.Year)).Start;
 
-                                // Compares a start date text against one fixed format; whether it
-                                // matches depends on the machine's date culture.
-                                if (CheckDaylightSaving == "01.01.0001 00:00:00") {
+                                // A zone without daylight saving gives DateTime.MinValue as its start.
+                                if (CheckDaylightSaving == DateTime.MinValue) {
 
                                     ExpiryDate = ExpiryDate_tmp;
 
@@ -232,10 +232,9 @@ namespace Certificate_Expiration_Alerter
                                     else {
                                         DateTime CurrentDateTime = DateTime.Now;
                                         TimeSpan TS = ExpiryDate - CurrentDateTime;
-                                        // TS.Days truncates toward zero, so +1 counts the current
-                                        // partial day: 29.4 days left gives 30; 0.5 days past
-                                        // gives 0 and still shows.
-                                        int ExpireDays = TS.Days + 1;
+                                        // The days left rounded up: 29.4 days left gives 30; 0.5
+                                        // days past gives 0 and still shows.
+                                        int ExpireDays = (int)Math.Ceiling(TS.TotalDays);
 
                                         if ((RunMode == "OutputAll") && (ExpireDays >= 0) ) {
                                             System.Console.WriteLine(

@@ -55,6 +55,24 @@ namespace CertExpAlerter.Tests
         }
 
         [Fact]
+        public void EachRowShowsOnlyItsOwnValuesAndTheDaysLeftRoundedUp() {
+            DateTime now = DateTime.UtcNow;
+            string database = Alerter.Database(
+                Alerter.Row(6, "Issued", now.AddDays(400.5), "PC003.corp.example"),
+                Alerter.Row(7, "Issued", now.AddDays(20.5), ""),
+                Alerter.Row(8, "Issued", now.AddDays(14).AddHours(23.5), "late.corp.example"),
+                Alerter.Row(9, "Issued", now.AddHours(-12), "justgone.corp.example"));
+
+            var (code, output) = Alerter.Run(database, "-c", CA);
+
+            Assert.Equal(0, code);
+            Assert.Equal(Alerter.Entry(6, "PC003.corp.example", now.AddDays(400.5), 401) +
+                Alerter.Entry(7, "", now.AddDays(20.5), 21) +
+                Alerter.Entry(8, "late.corp.example", now.AddDays(14).AddHours(23.5), 15) +
+                Alerter.Entry(9, "justgone.corp.example", now.AddHours(-12), 0), output);
+        }
+
+        [Fact]
         public void FilterMatchesCommonNameIgnoringCase() {
             DateTime now = DateTime.UtcNow;
             string database = Alerter.Database(
