@@ -197,8 +197,8 @@ namespace Certificate_Expiration_Alerter
                                     ExpirationDate = ExpiryDate.ToString("d");
                                 }
                                 else if(!ExpiryDate_tmp.IsDaylightSavingTime()) {
-                                    // Dates outside daylight saving get one extra hour.
-                                    ExpiryDate = ExpiryDate_tmp.AddHours(1);
+                                    // ToLocalTime has already applied this date's offset.
+                                    ExpiryDate = ExpiryDate_tmp;
                                     ExpirationDate = ExpiryDate.ToString("d");
                                 }
                                 else {

@@ -36,7 +36,7 @@ namespace Certificate_Expiration_Alerter
             Console.WriteLine("  -m = SMTP server name or ip address to relay the notification message.");
             Console.WriteLine("  -s = sender’s email address in the format sender@company.com.");
             Console.WriteLine("  -r = recipient’s email address in the format recipient@company.com.");
-            // Addresses are split on ';' with no trimming, so "a@x; b@y" fails on the space.
+            // Addresses are split on ';' and trimmed, and empty parts are skipped.
             Console.WriteLine("       To supply multiple email addresses, use the delimiter \";\".");
             Console.WriteLine("  -d = number of days to check when a certificate expires.");
             // The backslash form is required; the full mail constructors split on it and need both

@@ -12,15 +12,19 @@ using System.Net.Mail;
             public static void SendMessage(string subject, string messageBody, string fromAddress, string toAddress, string SMTPHost)
             {
 
-                MailMessage msg = new MailMessage();
-                SmtpClient SmtpMail = new SmtpClient();
+                // Both are disposed when the method returns; disposing the client ends the session
+                // (QUIT), so the run's next mail isn't left waiting on a server that takes one
+                // connection at a time.
+                using MailMessage msg = new MailMessage();
+                using SmtpClient SmtpMail = new SmtpClient();
 
                 msg.From = new MailAddress(fromAddress);
-                // A blank recipient string adds no To address; each ';'-separated part must be a
-                // valid address or MailAddress throws before any send.
+                // A blank recipient string adds no To address; empty ';'-separated parts are
+                // skipped, and each other part must be a valid address or MailAddress throws before
+                // any send.
                 if (toAddress.Trim().Length > 0)
                 {
-                    foreach (string email in toAddress.Split(';'))
+                    foreach (string email in toAddress.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
                     {
                         msg.To.Add(new MailAddress(email));
                     }
@@ -37,9 +41,6 @@ using System.Net.Mail;
                 try
                 {
                     SmtpMail.Send(msg);
-                    // Ends the session (QUIT), so the run's next mail isn't left waiting on a server
-                    // that takes one connection at a time.
-                    SmtpMail.Dispose();
                 }
                 catch
                 {
