@@ -181,28 +181,28 @@ namespace Certificate_Expiration_Alerter
                         case "Certificate Expiration Date":
                         case "Ablaufdatum des Zertifikats":
                             try {
-                                string ExpiryDateTmp = (myIEnumCERTVIEWCOLUMN.GetValue(CV_OUT_BINARY)).ToString();   
+                                string ExpiryDateText = (myIEnumCERTVIEWCOLUMN.GetValue(CV_OUT_BINARY)).ToString();   
 
-                                Object ObjExpiryDate = Convert.ToDateTime(ExpiryDateTmp);
+                                Object ObjExpiryDate = Convert.ToDateTime(ExpiryDateText);
 
-                                DateTime ExpiryDate_tmp = TimeZone.CurrentTimeZone.ToLocalTime((DateTime)ObjExpiryDate);
+                                DateTime LocalExpiryDate = TimeZone.CurrentTimeZone.ToLocalTime((DateTime)ObjExpiryDate);
 
                                 DateTime CheckDaylightSaving = TimeZone.CurrentTimeZone.GetDaylightChanges(Convert.ToInt32(DateTime.Now.Year)).Start;
 
                                 // A zone without daylight saving gives DateTime.MinValue as its start.
                                 if (CheckDaylightSaving == DateTime.MinValue) {
 
-                                    ExpiryDate = ExpiryDate_tmp;
+                                    ExpiryDate = LocalExpiryDate;
 
                                     ExpirationDate = ExpiryDate.ToString("d");
                                 }
-                                else if(!ExpiryDate_tmp.IsDaylightSavingTime()) {
+                                else if(!LocalExpiryDate.IsDaylightSavingTime()) {
                                     // ToLocalTime has already applied this date's offset.
-                                    ExpiryDate = ExpiryDate_tmp;
+                                    ExpiryDate = LocalExpiryDate;
                                     ExpirationDate = ExpiryDate.ToString("d");
                                 }
                                 else {
-                                    ExpiryDate = ExpiryDate_tmp;
+                                    ExpiryDate = LocalExpiryDate;
                                     ExpirationDate = ExpiryDate.ToString("d");
                                 }
 
@@ -231,10 +231,10 @@ namespace Certificate_Expiration_Alerter
                                     }
                                     else {
                                         DateTime CurrentDateTime = DateTime.Now;
-                                        TimeSpan TS = ExpiryDate - CurrentDateTime;
+                                        TimeSpan TimeLeft = ExpiryDate - CurrentDateTime;
                                         // The days left rounded up: 29.4 days left gives 30; 0.5
                                         // days past gives 0 and still shows.
-                                        int ExpireDays = (int)Math.Ceiling(TS.TotalDays);
+                                        int ExpireDays = (int)Math.Ceiling(TimeLeft.TotalDays);
 
                                         if ((RunMode == "OutputAll") && (ExpireDays >= 0) ) {
                                             System.Console.WriteLine(

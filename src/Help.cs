@@ -8,7 +8,7 @@ namespace Certificate_Expiration_Alerter
     /// </summary>
     public static class Help
     {
-        public static void Helmessage()
+        public static void HelpMessage()
         {
 
             // The exit code stays 1 even when help is shown on purpose, so scripts read any help

@@ -19,7 +19,7 @@ namespace Certificate_Expiration_Alerter
                 {
                     if (value.StartsWith(" ") || value.EndsWith(" "))
                     {
-                        Help.Helmessage();
+                        Help.HelpMessage();
                     }
                 }
             }
@@ -29,7 +29,7 @@ namespace Certificate_Expiration_Alerter
             ArgumentParser.ArgumentSwitch SendRSwitch = parser.Switch["r"];
             ArgumentParser.ArgumentSwitch daysSw = parser.Switch["d"];
             ArgumentParser.ArgumentSwitch caSw = parser.Switch["c"];
-            ArgumentParser.ArgumentSwitch lfSw = parser.Switch["f"];
+            ArgumentParser.ArgumentSwitch filterSw = parser.Switch["f"];
 
             string OptionsSelected = "";
             string RunMode = "";
@@ -61,7 +61,7 @@ namespace Certificate_Expiration_Alerter
                 OptionsSelected = OptionsSelected + "c";
             }
 
-            if (lfSw != null && lfSw.Values.Count == 1)
+            if (filterSw != null && filterSw.Values.Count == 1)
             {
                 OptionsSelected = OptionsSelected + "f";
             }
@@ -175,7 +175,7 @@ namespace Certificate_Expiration_Alerter
             }
 
             // Any switch combination not matched above ends here.
-            Help.Helmessage();
+            Help.HelpMessage();
      }
 
     }
