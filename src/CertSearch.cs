@@ -1,7 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 using CERTADMINLib;
-using Certificate_Expiration_Alerter;
 
 namespace Certificate_Expiration_Alerter
 {
@@ -114,8 +113,7 @@ namespace Certificate_Expiration_Alerter
                 }
                 catch {
                         System.Console.WriteLine("Regular Expression filter is not valid!");
-                        int code = 1;
-                        Environment.Exit(code);
+                        Environment.Exit(1);
                 }
             }
 
@@ -126,22 +124,18 @@ namespace Certificate_Expiration_Alerter
             }
             catch {
                 System.Console.WriteLine("Can't connect to the CA. Please verify server name and CA name!");
-                int code = 1;
-                Environment.Exit(code);
+                Environment.Exit(1);
             }
 
-            int ColumnNumber = 0;
             // Every column is requested so the display names below can be matched in any column
             // order.
-            ColumnNumber = CertServer.GetColumnCount(0);
+            int ColumnNumber = CertServer.GetColumnCount(0);
             CertServer.SetResultColumnCount(ColumnNumber);
 
-            int i;
-
-            object pvarValue = ((int)0);
+            object pvarValue = 0;
             CertServer.SetRestriction(0, 16, 1, ref pvarValue);
 
-            for (i = 0; i < ColumnNumber; i++) {
+            for (int i = 0; i < ColumnNumber; i++) {
                 CertServer.SetResultColumn(i);
             }
 
@@ -183,11 +177,9 @@ namespace Certificate_Expiration_Alerter
                             try {
                                 string ExpiryDateText = (myIEnumCERTVIEWCOLUMN.GetValue(CV_OUT_BINARY)).ToString();   
 
-                                Object ObjExpiryDate = Convert.ToDateTime(ExpiryDateText);
+                                DateTime LocalExpiryDate = TimeZone.CurrentTimeZone.ToLocalTime(Convert.ToDateTime(ExpiryDateText));
 
-                                DateTime LocalExpiryDate = TimeZone.CurrentTimeZone.ToLocalTime((DateTime)ObjExpiryDate);
-
-                                DateTime CheckDaylightSaving = TimeZone.CurrentTimeZone.GetDaylightChanges(Convert.ToInt32(DateTime.Now.Year)).Start;
+                                DateTime CheckDaylightSaving = TimeZone.CurrentTimeZone.GetDaylightChanges(DateTime.Now.Year).Start;
 
                                 // A zone without daylight saving gives DateTime.MinValue as its start.
                                 if (CheckDaylightSaving == DateTime.MinValue) {

@@ -11,10 +11,6 @@ namespace Certificate_Expiration_Alerter
         public static void HelpMessage()
         {
 
-            // The exit code stays 1 even when help is shown on purpose, so scripts read any help
-            // screen as failure.
-            int code = 1;
-
             Console.WriteLine();
             Console.WriteLine();
             Console.WriteLine(" Requirements");
@@ -134,8 +130,9 @@ namespace Certificate_Expiration_Alerter
 
             
             
-            // Ends the process so code after a help call in Main does not run.
-            Environment.Exit(code);
+            // Ends the process so code after a help call in Main does not run. The exit code stays 1
+            // even when help is shown on purpose, so scripts read any help screen as failure.
+            Environment.Exit(1);
         }
     }
 }

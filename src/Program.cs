@@ -1,5 +1,4 @@
 using System;
-using Certificate_Expiration_Alerter;
 
 namespace Certificate_Expiration_Alerter
 {

@@ -45,8 +45,7 @@ using System.Net.Mail;
                 catch
                 {
                     Console.WriteLine("Can't connect to the mail server. Please verify mail server name and relay settings");
-                    int code = 1;
-                    Environment.Exit(code);
+                    Environment.Exit(1);
                 }
             }
 
