@@ -177,26 +177,9 @@ namespace Certificate_Expiration_Alerter
                             try {
                                 string ExpiryDateText = (myIEnumCERTVIEWCOLUMN.GetValue(CV_OUT_BINARY)).ToString();   
 
-                                DateTime LocalExpiryDate = TimeZone.CurrentTimeZone.ToLocalTime(Convert.ToDateTime(ExpiryDateText));
-
-                                DateTime CheckDaylightSaving = TimeZone.CurrentTimeZone.GetDaylightChanges(DateTime.Now.Year).Start;
-
-                                // A zone without daylight saving gives DateTime.MinValue as its start.
-                                if (CheckDaylightSaving == DateTime.MinValue) {
-
-                                    ExpiryDate = LocalExpiryDate;
-
-                                    ExpirationDate = ExpiryDate.ToString("d");
-                                }
-                                else if(!LocalExpiryDate.IsDaylightSavingTime()) {
-                                    // ToLocalTime has already applied this date's offset.
-                                    ExpiryDate = LocalExpiryDate;
-                                    ExpirationDate = ExpiryDate.ToString("d");
-                                }
-                                else {
-                                    ExpiryDate = LocalExpiryDate;
-                                    ExpirationDate = ExpiryDate.ToString("d");
-                                }
+                                // ToLocalTime applies the date's own offset, in or outside daylight saving.
+                                ExpiryDate = TimeZone.CurrentTimeZone.ToLocalTime(Convert.ToDateTime(ExpiryDateText));
+                                ExpirationDate = ExpiryDate.ToString("d");
 
                             }
                             catch {
